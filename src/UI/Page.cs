@@ -1,0 +1,11 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using FourHire.Interop;
+using Object = UnityEngine.Object;
+namespace FourHire.UI;
+/// <summary>
+/// Pages after Rules are picker steps inside another page's flow.
+/// </summary>
+internal enum Page { Network, Hire, Move, Wages, Rules, ChooseSource, ChooseDestination, ChooseEmployees, ChooseWageProperty }

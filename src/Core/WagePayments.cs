@@ -1,6 +1,6 @@
 namespace FourHire.Core;
 
-public enum CreationOutcome { Waiting, Created, Rejected }
+public enum CreationOutcome { Pending, Completed, Rejected }
 public interface IMorningSurface { bool ClipboardOpen { get; } bool ClipboardEquipped { get; } float ClipboardCloseTime { get; } void CloseClipboard(); void PutAwayClipboard(); void StartSleep(); }
 public interface IWallet { float Balance { get; } void Debit(float amount, string note); void Credit(float amount, string note); }
 public interface IWage { string Name { get; } bool Active { get; } bool Paid { get; } float Amount { get; } void MarkPaid(); }

@@ -1,13 +1,13 @@
 using HarmonyLib;
 using Il2CppScheduleOne.DevUtilities;
 using Il2CppScheduleOne.GameTime;
-using Il2CppInterop.Runtime.Injection;
-using Il2CppInterop.Runtime.Runtime;
 using Il2CppInterop.Runtime;
 using MelonLoader;
 using System;
 using System.Linq;
 using UnityEngine;
+
+[assembly: MelonInfo(typeof(FourHire.Runtime.Main), "4Hire", "1.0.0", "4Hire developers")]
 
 namespace FourHire.Runtime;
 

@@ -1,8 +1,5 @@
-using TMPro;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using FourHire.Interop;
 using Object = UnityEngine.Object;
 namespace FourHire.UI;
 /// <summary>

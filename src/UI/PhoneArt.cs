@@ -122,10 +122,10 @@ internal static class PhoneArt
         return rect;
     }
 
-    internal static Image Image(Transform parent, string shape, float x, float y, float w, float h, Color color)
+    internal static Image Image(Transform parent, string shape, float x, float y, float w, float h, Color? color = null)
     {
         var rect = Group(parent, shape, x, y, w, h); var image = rect.gameObject.AddComponent<Image>();
-        image.sprite = Sprite(shape); image.color = color; image.raycastTarget = false;
+        image.sprite = Sprite(shape); image.color = color ?? Color.white; image.raycastTarget = false;
         // Capsule shapes use nine-slice so their rounded ends keep their shape at any width. Their
         // density is set from the sprite's height against the drawn height h.
         if (shape == "pill" || shape == "pill-active" || shape == "action")

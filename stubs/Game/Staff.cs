@@ -128,32 +128,34 @@ namespace Il2CppScheduleOne.Employees
 
 namespace Il2CppScheduleOne.Management
 {
-    /// <summary>An employee's saved configuration is kept only while a bed is assigned to it.</summary>
-    public sealed class BotanistConfiguration
+    /// <summary>An employee's saved configuration; each role's is kept only while a bed is assigned to its employee.</summary>
+    public abstract class EmployeeConfiguration<T> where T : Employee
     {
-        private readonly Botanist employee;
-        public BotanistConfiguration(Botanist employee) { this.employee = employee; }
+        private protected readonly T employee;
+        private protected EmployeeConfiguration(T employee) { this.employee = employee; }
+    }
+
+    public sealed class BotanistConfiguration : EmployeeConfiguration<Botanist>
+    {
+        public BotanistConfiguration(Botanist employee) : base(employee) { }
         [MethodImpl(MethodImplOptions.NoInlining)] public bool ShouldSave() => EmployeeHome.Of(employee);
     }
 
-    public sealed class PackagerConfiguration
+    public sealed class PackagerConfiguration : EmployeeConfiguration<Packager>
     {
-        private readonly Packager employee;
-        public PackagerConfiguration(Packager employee) { this.employee = employee; }
+        public PackagerConfiguration(Packager employee) : base(employee) { }
         [MethodImpl(MethodImplOptions.NoInlining)] public bool ShouldSave() => EmployeeHome.Of(employee);
     }
 
-    public sealed class ChemistConfiguration
+    public sealed class ChemistConfiguration : EmployeeConfiguration<Chemist>
     {
-        private readonly Chemist employee;
-        public ChemistConfiguration(Chemist employee) { this.employee = employee; }
+        public ChemistConfiguration(Chemist employee) : base(employee) { }
         [MethodImpl(MethodImplOptions.NoInlining)] public bool ShouldSave() => EmployeeHome.Of(employee);
     }
 
-    public sealed class CleanerConfiguration
+    public sealed class CleanerConfiguration : EmployeeConfiguration<Cleaner>
     {
-        private readonly Cleaner employee;
-        public CleanerConfiguration(Cleaner employee) { this.employee = employee; }
+        public CleanerConfiguration(Cleaner employee) : base(employee) { }
         [MethodImpl(MethodImplOptions.NoInlining)] public bool ShouldSave() => EmployeeHome.Of(employee);
     }
 }

@@ -46,8 +46,7 @@ public sealed class GameSession : IDisposable
         Manager<GameplayMenuInterface>();
         Money = Manager<MoneyManager>();
         Clock = Manager<TimeManager>();
-        Clock.CurrentTime = time;
-        Clock.DailyMinSum = time / 100 * 60 + time % 100;
+        Clock.SetTime(time);
         Sleep = Manager<SleepController>();
         Staff = Manager<EmployeeManager>();
         Clipboard = Manager<ManagementClipboard>();

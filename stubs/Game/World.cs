@@ -84,13 +84,19 @@ namespace Il2CppScheduleOne.GameTime
         {
             if (oldTime == 400) return;
             int minutes = (oldTime / 100 * 60 + oldTime % 100 + 1) % 1440;
-            CurrentTime = minutes / 60 * 100 + minutes % 60;
-            DailyMinSum = minutes;
-            HasChanged = true;
+            SetTime(minutes / 60 * 100 + minutes % 60);
             if (CurrentTime % 100 == 0) onHourPass?.Invoke();
             onMinutePass.InvokeAllStaggered(MinuteDuration);
             onUncappedMinutePass.InvokeAllStaggered(MinuteDuration);
             onTimeChanged?.Invoke();
+        }
+
+        /// <summary>Sets the clock (HHMM) and the minutes of the day that go with it.</summary>
+        internal void SetTime(int time)
+        {
+            CurrentTime = time;
+            DailyMinSum = time / 100 * 60 + time % 100;
+            HasChanged = true;
         }
 
         protected override void Update()
@@ -130,11 +136,9 @@ namespace Il2CppScheduleOne.GameTime
         {
             if (!IsSleepInProgress || (asleep += Time.deltaTime) < Duration) return;
             var clock = NetworkSingleton<TimeManager>.Instance;
-            clock.CurrentTime = GetWakeTime();
-            clock.DailyMinSum = clock.CurrentTime / 100 * 60 + clock.CurrentTime % 100;
+            clock.SetTime(GetWakeTime());
             clock._secondsOnCurrentMinute = 0;
             clock.ElapsedDays++;
-            clock.HasChanged = true;
             foreach (var employee in Resources.FindObjectsOfTypeAll<Employee>()) employee.PaidForToday = false;
             IsSleepInProgress = false;
             OnSleepEnd?.Invoke();

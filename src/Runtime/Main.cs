@@ -22,6 +22,7 @@ public sealed class Main : MelonMod
     private float nextInit;
     private float nextPay;
     private float nextWarning;
+    private float nextError;
     private bool loaded;
     public override void OnInitializeMelon() { Log = LoggerInstance; Settings.Initialize(); }
     public override void OnUpdate()
@@ -91,9 +92,9 @@ public sealed class Main : MelonMod
         {
             // Update errors are logged at most every 10 seconds so a failure each frame does not
             // flood the log.
-            if (Time.realtimeSinceStartup >= nextWarning)
+            if (Time.realtimeSinceStartup >= nextError)
             {
-                nextWarning = Time.realtimeSinceStartup + 10f;
+                nextError = Time.realtimeSinceStartup + 10f;
                 Log.Error("4Hire update: " + exception);
             }
         }

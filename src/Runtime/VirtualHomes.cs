@@ -53,7 +53,10 @@ internal static class VirtualHomes
         Homes[id] = created;
         return created;
     }
-    internal static bool HasVirtual(Employee employee) => Homes.TryGetValue(employee.GUID.ToString(), out EmployeeHome home) && home;
+    /// <summary>
+    /// A cached home counts only while the worker has no real one; GetHome returns a real home first.
+    /// </summary>
+    internal static bool HasVirtual(Employee employee) => Homes.TryGetValue(employee.GUID.ToString(), out EmployeeHome home) && home && employee.GetHome() == home;
     internal static void Clear()
     {
         Homes.Clear();

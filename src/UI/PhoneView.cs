@@ -896,6 +896,9 @@ internal sealed class PhoneView : IDisposable
         // Ceiling division with at least one page. For example, 7 items at 3 per page give 3
         // pages.
         var pages = Math.Max(1, (count + size - 1) / size);
+        // A page that no longer exists was drawn empty above, so the view is drawn again on the
+        // clamped page.
+        if (current != Math.Clamp(current, 0, pages - 1)) dirty = true;
         current = Math.Clamp(current, 0, pages - 1);
         if (pages <= 1) return;
         var value = current;

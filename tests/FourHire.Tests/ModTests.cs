@@ -142,7 +142,7 @@ public sealed class ModTests
         mod.Place("Barn", 6, Crew);
         mod.Place("Bungalow", 3, ("Walt Brenner", EEmployeeType.Chemist));
         mod.Place("Docks Warehouse", 8, ("Lena Park", EEmployeeType.Packager), ("Omar Reyes", EEmployeeType.Packager));
-        mod.Place("Motel Room", 2);
+        var motel = mod.Place("Motel Room", 2);
         mod.OpenApp();
         var labels = mod.Labels;
         Assert.Contains("Barn | 3 / 6 | 3 slots free", labels);
@@ -153,6 +153,10 @@ public sealed class ModTests
         labels = mod.Labels;
         Assert.Contains("Motel Room | 0 / 2 | 2 slots free", labels);
         Assert.DoesNotContain(labels, l => l.StartsWith("Barn") || l.StartsWith("Bungalow") || l.StartsWith("Docks"));
+        // With the second page gone the view returns to the first instead of staying blank.
+        Property.OwnedProperties.Remove(motel);
+        mod.Run(1.1f);
+        Assert.Contains("Barn | 3 / 6 | 3 slots free", mod.Labels);
     }
 
     [Fact]
@@ -257,6 +261,24 @@ public sealed class ModTests
         Assert.Equal(5500, mod.Session.Money.onlineBalance);
     }
 
+    [Fact]
+    public void UpdateErrorsAreStillLoggedAfterAPaymentNotice()
+    {
+        using var mod = new Mod(cfg: "AutoPayWages = true");
+        mod.Session.Money.onlineBalance = 6000;
+        var barn = mod.Place("Barn", 6, Crew);
+        // Without the apps canvas every attempt to build the view fails.
+        AppsCanvas.Instance.canvas = null;
+        var console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(log);
+        try { mod.Run(15); }
+        finally { Console.SetOut(console); }
+        Assert.All(barn.Employees, e => Assert.True(e.PaidForToday));
+        // The payment notice at 4 s holds back no error: failures at 1 s and 13 s are both logged.
+        Assert.Equal(2, log.ToString().Split("4Hire update").Length - 1);
+    }
+
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
@@ -292,6 +314,10 @@ public sealed class ModTests
         Assert.NotNull(tom.GetHome());
         Assert.False(tom.IsPayAvailable());
         Assert.True(new BotanistConfiguration(tom).ShouldSave());
+        // A real bed given later wins over the virtual home, and pay is offered there.
+        var bed = mod.Session.AddBed(tom);
+        Assert.True(tom.GetHome() == bed);
+        Assert.True(tom.IsPayAvailable());
     }
 
     [Fact]

@@ -48,7 +48,7 @@ namespace FourHire.Core
             {int slot=kind[3]-'0';bool active=kind.EndsWith("active");float u=(x+1)/2,v=(1-y)/2;float curve=2*u-1,top=.025f+.48f*curve*curve,bottom=.735f+.29f*curve*curve;float depth=Clamp((v-top)/(bottom-top));
                 // The distance in u and v is scaled into rough pixel units (720 across and 220
                 // down) so that the edge glow has the same width on both axes.
-                float left=slot switch{0=>.006f,1=>.25f+.035f*depth,2=>.503f,_=>.75f-.035f*depth};float right=slot switch{0=>.247f+.035f*depth,1=>.497f,2=>.747f-.035f*depth,_=>.994f};float distanceToTab=Math.Min(Math.Min((u-left)*720,(right-u)*720),Math.Min((v-top)*220,(bottom-v)*220));
+                float left=slot switch{0=>.006f,1=>.25f+.035f*depth,2=>.503f,_=>.75f-.035f*depth};float right=slot switch{0=>.247f+.035f*depth,1=>.497f,2=>.747f-.035f*depth,_=>.994f};float distanceToTab=Math.Min(Math.Min((u-left)*PhoneLayout.Width,(right-u)*PhoneLayout.Width),Math.Min((v-top)*PhoneLayout.NavigationHeight,(bottom-v)*PhoneLayout.NavigationHeight));
                 var edgeColor=active?Lime:Mint;return Alpha(Mix(Mix(Mix(Ink,active?Hex(0x436A23):Hex(0x2F6654),.2f+.45f*(1-depth)),edgeColor,MathF.Exp(-MathF.Pow(distanceToTab/8,2))*.3f),edgeColor,Clamp((2.3f-distanceToTab)/1.2f)),Clamp(distanceToTab+1));}
             if(kind=="pill"||kind=="action")
             {float qx=Math.Max(MathF.Abs(x)-.5f,0),qy=Math.Max(MathF.Abs(y)-.5f,0);float d=.49f-Length(qx,qy);return Alpha(Mix(kind=="action"?Mix(Lime,Hex(0xE9FFAF),(y+1)*.32f):Mix(Ink,Hex(0x1A362C),(y+1)*.08f),kind=="action"?Hex(0xF0FFBD):Hex(0x6C9F8C),Clamp((.017f-d)/.01f)),Edge(d));}
@@ -190,8 +190,8 @@ namespace FourHire.Core
             bool landscape = width > height;
             // The layout is a 1200 by 720 design that is fitted without stretching. Example:
             // 1920x1080 landscape gives min(1.5, 1.6), which is 1.5.
-            float scale = landscape ? Math.Min(height / 720f, width / 1200f)
-                                    : Math.Min(width / 720f, height / 1200f);
+            float scale = landscape ? Math.Min(height / PhoneLayout.Width, width / PhoneLayout.Height)
+                                    : Math.Min(width / PhoneLayout.Width, height / PhoneLayout.Height);
             return (scale, landscape);
         }
     }

@@ -34,7 +34,7 @@ public static class PhoneLayout
     {
         // Badge orbit grows with the property diameter plus badge size 68: diameter 176 gives
         // about 124.4.
-        float orbit = ((property.Diameter + 68f) * .45f * 1.06f + 8f);
+        float orbit = (property.Diameter + 68f) * .45f * RoundHoverPolicy.MaximumScale + 8f;
         // At most four badges are placed; negative counts give none.
         return Enumerable.Range(0, Math.Clamp(count, 0, 4)).Select(i =>
         {

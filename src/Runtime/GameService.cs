@@ -226,7 +226,7 @@ static class GameService
         Site site = Sites().SingleOrDefault(x => x.Id == siteId) ??
             throw new InvalidOperationException(L.T("error.property"));
         // Quantity must be 1..Free; for example, capacity 10 with 7 staff allows 1 to 3.
-        if (role < 0 || role >= 4 || quantity < 1 || quantity > site.Free)
+        if (role < 0 || role >= NativeRoles.Length || quantity < 1 || quantity > site.Free)
             throw new InvalidOperationException(L.T("error.quantity"));
         var quote = HiringPrice(role, quantity);
         // Exact comparison with the total the player saw rejects the hire if any fee input changed

@@ -192,9 +192,9 @@ internal static class PhoneArt
         decorationRoot = parent;
         Obstacles.Clear();
         LineImages.Clear();
-        // This fixed obstacle keeps the line art clear of a band near the bottom of the screen,
-        // 720 wide and 220 tall starting at Y 990.
-        Obstacles.Add(new DecorationObstacle(0, 990, 720, 220));
+        // This fixed obstacle keeps the line art clear of the navigation band at the bottom of the
+        // screen.
+        Obstacles.Add(new DecorationObstacle(0, PhoneLayout.NavigationY, PhoneLayout.Width, PhoneLayout.NavigationHeight));
     }
 
     private static DecorationObstacle DecorationBounds(RectTransform rect)

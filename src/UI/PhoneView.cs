@@ -80,23 +80,23 @@ internal sealed class PhoneView : IDisposable
         if (!PhoneArt.Font)
             throw new InvalidOperationException("The phone's native font is not available yet.");
         var parent = apps.canvas.transform;
-        root = PhoneArt.Group(parent, "4Hire.Phone", 0, 0, 720, 1200).gameObject;
+        root = PhoneArt.Group(parent, "4Hire.Phone", 0, 0, PhoneLayout.Width, PhoneLayout.Height).gameObject;
         root.GetComponent<RectTransform>().anchorMin = Vector2.zero;
         root.GetComponent<RectTransform>().anchorMax = Vector2.one;
         root.GetComponent<RectTransform>().offsetMin = root.GetComponent<RectTransform>().offsetMax = Vector2.zero;
         root.GetComponent<RectTransform>().pivot = new(.5f, .5f);
         root.AddComponent<RectMask2D>();
-        var backdrop = PhoneArt.Image(root.transform, "backdrop-base", 0, 0, 720, 1200);
+        var backdrop = PhoneArt.Image(root.transform, "backdrop-base", 0, 0, PhoneLayout.Width, PhoneLayout.Height);
         backdrop.preserveAspect = false;
         backdrop.rectTransform.anchorMin = Vector2.zero;
         backdrop.rectTransform.anchorMax = Vector2.one;
         backdrop.rectTransform.offsetMin = backdrop.rectTransform.offsetMax = Vector2.zero;
         backdrop.raycastTarget = true;
-        portrait = PhoneArt.Group(root.transform, "4Hire portrait viewport", 0, 0, 720, 1200);
+        portrait = PhoneArt.Group(root.transform, "4Hire portrait viewport", 0, 0, PhoneLayout.Width, PhoneLayout.Height);
         portrait.anchorMin = portrait.anchorMax = new(.5f, .5f);
         portrait.pivot = new(.5f, .5f);
         portrait.anchoredPosition = Vector2.zero;
-        statusBand = PhoneArt.Group(portrait, "Native phone status", 0, 0, 720, 42);
+        statusBand = PhoneArt.Group(portrait, "Native phone status", 0, 0, PhoneLayout.Width, 42);
         statusBand.gameObject.AddComponent<Image>().color = new(.12f, .13f, .13f, 1);
         CopyNativeStatus(home.timeText);
         // Only the first "5G" label other than the clock is copied; the loop stops at the first
@@ -107,11 +107,11 @@ internal sealed class PhoneView : IDisposable
                 CopyNativeStatus(label);
                 break;
             }
-        surface = PhoneArt.Group(portrait, "4Hire content surface", 0, 0, 720, 1200);
+        surface = PhoneArt.Group(portrait, "4Hire content surface", 0, 0, PhoneLayout.Width, PhoneLayout.Height);
         surface.anchorMin = surface.anchorMax = new(.5f, .5f);
         surface.pivot = new(.5f, .5f);
         surface.anchoredPosition = Vector2.zero;
-        decorativeBackground = PhoneArt.Image(surface, "backdrop-lines", 0, 0, 720, 1200);
+        decorativeBackground = PhoneArt.Image(surface, "backdrop-lines", 0, 0, PhoneLayout.Width, PhoneLayout.Height);
         decorativeBackground.preserveAspect = false;
         root.SetActive(false);
 
@@ -394,7 +394,7 @@ internal sealed class PhoneView : IDisposable
         // Content is designed on a 720 x 1200 canvas and scaled uniformly to the smaller fit below
         // the status band. For example, a 360 x 642 view with a 22-unit band gives min(0.5, 620 /
         // 1200 ≈ 0.517) = 0.5.
-        surface.localScale = Vector3.one * Math.Min(viewWidth / 720, (viewHeight - statusHeight) / 1200);
+        surface.localScale = Vector3.one * Math.Min(viewWidth / PhoneLayout.Width, (viewHeight - statusHeight) / PhoneLayout.Height);
     }
 
     Site Source => sites.FirstOrDefault(x => x.Id == selected);
@@ -449,7 +449,7 @@ internal sealed class PhoneView : IDisposable
         // The old content is deactivated before Destroy, because Destroy takes effect at frame end
         // and both trees would otherwise show for a frame.
         if (content != null && content) { content.gameObject.SetActive(false); UnityEngine.Object.Destroy(content.gameObject); }
-        content = PhoneArt.Group(surface, "4Hire window", 0, 0, 720, 1200);
+        content = PhoneArt.Group(surface, "4Hire window", 0, 0, PhoneLayout.Width, PhoneLayout.Height);
         PhoneArt.BeginDecoration(content);
         Header();
         // With no properties, every page except Rules shows the empty state, since the other pages
@@ -582,7 +582,7 @@ internal sealed class PhoneView : IDisposable
             var payment = L.Source(Settings.HirePaymentSource.Value);
             // The quoted total is passed to Hire with the request. The button stays disabled for
             // non-hosts, while workers are busy, or when there are no free slots.
-            PhoneArt.Button(content, L.T("hire.action", quantity, GameService.Cash(quote.Total), payment), 90, 906, 540, 76, () => Do(() => GameService.Hire(source.Id, role, quantity, quote.Total)),
+            PhoneArt.Button(content, L.T("hire.action", quantity, GameService.Cash(quote.Total), payment), 90, PhoneLayout.ActionY, 540, PhoneLayout.ActionHeight, () => Do(() => GameService.Hire(source.Id, role, quantity, quote.Total)),
                 Color.white, 32, GameService.Host && !GameService.WorkersBusy && source.Free > 0, "action");
         }
     }
@@ -620,7 +620,7 @@ internal sealed class PhoneView : IDisposable
         }
         Paging(source.Workers.Count, 4, ref workerPage, 833, true);
         var count = source.Workers.Count(w => movers.Contains(w.Id));
-        PhoneArt.Button(content, L.T("move.action", L.Workers(count)), 90, 906, 540, 76, () => Do(() =>
+        PhoneArt.Button(content, L.T("move.action", L.Workers(count)), 90, PhoneLayout.ActionY, 540, PhoneLayout.ActionHeight, () => Do(() =>
         {
             // The mover set is sent as a whole and cleared after the transfer returns, successful
             // or not.
@@ -673,7 +673,7 @@ internal sealed class PhoneView : IDisposable
             arc.rectTransform.localRotation = Quaternion.Euler(0, 0, (float)(-slice.Start * 360));
         }
         PhoneArt.Image(content, "disc", 205, 280, 310, 310, PhoneArt.Ink);
-        var summary = PhoneArt.Group(content, "Wage summary", 0, 0, 720, 1200);
+        var summary = PhoneArt.Group(content, "Wage summary", 0, 0, PhoneLayout.Width, PhoneLayout.Height);
         PhoneArt.Image(summary, "bank", 328, 315, 64, 58, PhoneArt.Lime);
         PhoneArt.Text(summary, GameService.Cash(total), 220, 386, 280, 83, 59, PhoneArt.Lime, true);
         PhoneArt.Text(summary, L.T(automatic ? "wages.caption" : "wages.caption.selected"), 235, 473, 250, 37, 25, PhoneArt.Mint);
@@ -702,7 +702,7 @@ internal sealed class PhoneView : IDisposable
                     perimeter.Diameter, perimeter.Diameter, () => { }, Color.white, 24, true, "orb-mint");
             PhoneArt.Image(node.transform, SiteIcon(site), 25, 14, 40, 36, color);
             PhoneArt.Text(node.transform, share, 6, 53, 78, 28, 22, color, true);
-            var panel = PhoneArt.Group(content, "Property wage details", 0, 0, 720, 1200);
+            var panel = PhoneArt.Group(content, "Property wage details", 0, 0, PhoneLayout.Width, PhoneLayout.Height);
             PhoneArt.Text(panel, slice.Name, 230, 322, 260, 76, 32, PhoneArt.White, true);
             PhoneArt.Text(panel, L.T("daily", GameService.Cash((float)slice.Daily)), 225, 410, 270, 68, 40, color, true);
             PhoneArt.Text(panel, L.T(automatic ? "wages.chart.share" : "wages.chart.share.selected", share), 225, 490, 270, 58, 24, PhoneArt.Mint);
@@ -738,7 +738,7 @@ internal sealed class PhoneView : IDisposable
             : selectedWorkers.Count == 0
                 ? L.T("wages.choose")
                 : L.T("wages.pay.selected", L.Workers(selectedWorkers.Count), GameService.Cash(selectedDue));
-        PhoneArt.Button(content, label, 90, 906, 540, 76, () =>
+        PhoneArt.Button(content, label, 90, PhoneLayout.ActionY, 540, PhoneLayout.ActionHeight, () =>
         {
             if (!automatic && selectedWorkers.Count == 0)
             {
@@ -813,7 +813,7 @@ internal sealed class PhoneView : IDisposable
             .Where(w => !w.Paid && wageWorkers.Contains(w.Id))
             .ToList();
         PhoneArt.Button(content, L.T("wages.review", selectedWorkers.Count,
-                GameService.Cash(selectedWorkers.Sum(w => w.Wage))), 90, 906, 540, 76, () => Navigate(Page.Wages),
+                GameService.Cash(selectedWorkers.Sum(w => w.Wage))), 90, PhoneLayout.ActionY, 540, PhoneLayout.ActionHeight, () => Navigate(Page.Wages),
             PhoneArt.Lime, 27, GameService.Host && selectedWorkers.Count > 0, "pill");
     }
 
@@ -888,7 +888,7 @@ internal sealed class PhoneView : IDisposable
                 wageWorkerPage = 0;
                 Navigate(Page.ChooseEmployees);
             }, null, 21, true, "pill");
-        PhoneArt.Button(content, wages ? L.T("done") : L.T("back"), 180, 914, 360, 64, () => Navigate(returnPage), PhoneArt.Lime, 24, true, "pill");
+        PhoneArt.Button(content, wages ? L.T("done") : L.T("back"), 180, PhoneLayout.PickerActionY, 360, PhoneLayout.PickerActionHeight, () => Navigate(returnPage), PhoneArt.Lime, 24, true, "pill");
     }
 
     void Paging(int count, int size, ref int current, float y, bool workers = false)
@@ -920,10 +920,10 @@ internal sealed class PhoneView : IDisposable
             // The Wages tab stays highlighted while its employee and property sub-pages are open.
             bool active = page == target || (target == Page.Wages && page is Page.ChooseEmployees or Page.ChooseWageProperty);
             var node = PhoneLayout.Navigation[index];
-            var item = PhoneArt.Button(content, "", 0, 990, 720, 220,
+            var item = PhoneArt.Button(content, "", 0, PhoneLayout.NavigationY, PhoneLayout.Width, PhoneLayout.NavigationHeight,
                 () => Navigate(target), Color.white, 24, true, "nav" + index + (active ? "-active" : ""));
-            PhoneArt.Image(item.transform, icons[index], node.X - 25, node.Y - 990 - 51, 50, 50, active ? PhoneArt.Lime : PhoneArt.Mint);
-            PhoneArt.Text(item.transform, labels[index], node.X - 76, node.Y - 990 + 1, 152, 42, 28, active ? PhoneArt.Lime : PhoneArt.White, true);
+            PhoneArt.Image(item.transform, icons[index], node.X - 25, node.Y - PhoneLayout.NavigationY - 51, 50, 50, active ? PhoneArt.Lime : PhoneArt.Mint);
+            PhoneArt.Text(item.transform, labels[index], node.X - 76, node.Y - PhoneLayout.NavigationY + 1, 152, 42, 28, active ? PhoneArt.Lime : PhoneArt.White, true);
         }
         PhoneArt.Image(content, "orb-lime", 340, 1154, 40, 40, Color.white);
     }

@@ -55,7 +55,7 @@ public sealed class Main : MelonMod
                 subscribedSleep = NetworkSingleton<SleepController>.Instance;
                 // After sleep ends, autopay is delayed 3 seconds so wages settle after the new day
                 // starts.
-                sleepEnded = (Il2CppSystem.Action)new Action(() => { Overnight.Slept(); nextPay = Time.realtimeSinceStartup + 3f; UI.PhoneView.Instance?.Refresh(); });
+                sleepEnded = new Action(() => { Overnight.Slept(); nextPay = Time.realtimeSinceStartup + 3f; UI.PhoneView.Instance?.Refresh(); });
                 subscribedSleep.OnSleepEnd += sleepEnded;
             }
             if (UI.PhoneView.Instance == null && Time.realtimeSinceStartup >= nextInit)

@@ -139,12 +139,12 @@ internal sealed class PhoneView : IDisposable
         iconButton.onClick.RemoveAllListeners();
         iconButton.onClick.AddListener(new Action(Open));
         home.appIcons.Add(iconButton);
-        closeAction = (Il2CppSystem.Action)new Action(Close);
-        openedAction = (Il2CppSystem.Action)new Action(RestorePhoneHome);
+        closeAction = new Action(Close);
+        openedAction = new Action(RestorePhoneHome);
         phone.closeApps += closeAction;
         phone.onPhoneClosed += closeAction;
         phone.onPhoneOpened += openedAction;
-        exitAction = (Il2CppScheduleOne.GameInput.ExitDelegate)new Action<ExitAction>(HandleExit);
+        exitAction = new Action<ExitAction>(HandleExit);
         Il2CppScheduleOne.GameInput.RegisterExitListener(exitAction, 1);
     }
 

@@ -42,7 +42,7 @@ namespace FourHire.Core
                 var accent=kind.EndsWith("peach")?Peach:kind.EndsWith("lime")?Lime:Mint;float ring=MathF.Abs(distance-.89f);float glow=MathF.Exp(-MathF.Pow(ring/.065f,2));
                 // Outside the rim only a translucent halo is drawn, and the body is fully opaque.
                 if(distance>.916f)return Alpha(accent,glow*.28f);
-                float to=Clamp((y+1)*.13f+MathF.Pow(distance,3)*.17f),ao=Edge(.025f-ring);var p=Mix(Mix(Mix(Ink,Hex(0x315D47),to),accent,MathF.Exp(-MathF.Pow((distance-.855f)/.04f,2))*.26f),accent,ao);return p with{A=1};
+                float shade=Clamp((y+1)*.13f+MathF.Pow(distance,3)*.17f),rim=Edge(.025f-ring);var p=Mix(Mix(Mix(Ink,Hex(0x315D47),shade),accent,MathF.Exp(-MathF.Pow((distance-.855f)/.04f,2))*.26f),accent,rim);return p with{A=1};
             }
             if(kind.StartsWith("nav"))
             {int slot=kind[3]-'0';bool active=kind.EndsWith("active");float u=(x+1)/2,v=(1-y)/2;float curve=2*u-1,top=.025f+.48f*curve*curve,bottom=.735f+.29f*curve*curve;float depth=Clamp((v-top)/(bottom-top));
@@ -59,31 +59,31 @@ namespace FourHire.Core
             if(kind=="planet"){float m=MathF.Exp(-((x+.35f)*(x+.35f)+(y-.4f)*(y-.4f))*3);return Alpha(Mix(Hex(0x507C62),Hex(0xE6FFC5),m*.8f+MathF.Pow(Clamp(distance),5)*.35f),Edge(.94f-distance));}
             return Alpha(Hex(0xFFFFFF),Icon(kind,x,y));
         }
-        private static float Icon(string k,float x,float y)
+        private static float Icon(string kind,float x,float y)
         {
-            bool o=false;
-            switch(k)
+            bool filled=false;
+            switch(kind)
             {
-            case "factory":o=Poly(x,y,(-.8f,-.7f),(-.8f,.12f),(-.32f,.42f),(-.32f,.1f),(.12f,.4f),(.12f,.1f),(.28f,.1f),(.34f,.85f),(.58f,.85f),(.69f,-.7f))&&!Rect(x,y,-.53f,-.43f,-.3f,-.18f)&&!Rect(x,y,-.03f,-.43f,.22f,-.18f);break;
-            case "house":case "home":o=Poly(x,y,(-.87f,.05f),(0,.85f),(.87f,.05f),(.62f,.05f),(.62f,-.72f),(-.62f,-.72f),(-.62f,.05f));o&=!Rect(x,y,-.14f,-.74f,.14f,-.13f);break;
-            case "barn":o=Poly(x,y,(-.7f,-.74f),(-.7f,.16f),(-.33f,.77f),(.33f,.77f),(.7f,.16f),(.7f,-.74f));o&=!Rect(x,y,-.43f,-.76f,.43f,.1f)&&!Rect(x,y,-.18f,.3f,.18f,.57f);o|=Rect(x,y,-.07f,-.7f,.07f,.1f);break;
-            case "rv":o=Rect(x,y,-.86f,-.4f,.4f,.48f)||Rect(x,y,.4f,-.4f,.8f,.12f)||Length(x+.5f,y+.48f)<.18f||Length(x-.5f,y+.48f)<.18f;o&=!Rect(x,y,-.65f,-.02f,-.12f,.29f)&&!Rect(x,y,.48f,-.02f,.72f,.07f);break;
+            case "factory":filled=Poly(x,y,(-.8f,-.7f),(-.8f,.12f),(-.32f,.42f),(-.32f,.1f),(.12f,.4f),(.12f,.1f),(.28f,.1f),(.34f,.85f),(.58f,.85f),(.69f,-.7f))&&!Rect(x,y,-.53f,-.43f,-.3f,-.18f)&&!Rect(x,y,-.03f,-.43f,.22f,-.18f);break;
+            case "house":case "home":filled=Poly(x,y,(-.87f,.05f),(0,.85f),(.87f,.05f),(.62f,.05f),(.62f,-.72f),(-.62f,-.72f),(-.62f,.05f));filled&=!Rect(x,y,-.14f,-.74f,.14f,-.13f);break;
+            case "barn":filled=Poly(x,y,(-.7f,-.74f),(-.7f,.16f),(-.33f,.77f),(.33f,.77f),(.7f,.16f),(.7f,-.74f));filled&=!Rect(x,y,-.43f,-.76f,.43f,.1f)&&!Rect(x,y,-.18f,.3f,.18f,.57f);filled|=Rect(x,y,-.07f,-.7f,.07f,.1f);break;
+            case "rv":filled=Rect(x,y,-.86f,-.4f,.4f,.48f)||Rect(x,y,.4f,-.4f,.8f,.12f)||Length(x+.5f,y+.48f)<.18f||Length(x-.5f,y+.48f)<.18f;filled&=!Rect(x,y,-.65f,-.02f,-.12f,.29f)&&!Rect(x,y,.48f,-.02f,.72f,.07f);break;
             case "leaf":
                 float a=(x+.32f)*.8f+(y-.15f)*.6f,b=-(x+.32f)*.6f+(y-.15f)*.8f,c=(x-.32f)*.8f-(y-.37f)*.6f,d=(x-.32f)*.6f+(y-.37f)*.8f;
                 return MathF.Max(Math.Max(Edge(1-a*a/.12f-b*b/.28f),Edge(1-c*c/.12f-d*d/.3f)),Line(x,y,0,-.65f,0,.15f,.045f));
             // Outside the hexagon returns 0. Inside, the fold lines are subtracted to draw the box
             // edges as gaps.
-            case "box":o=Poly(x,y,(-.75f,.32f),(0,.78f),(.75f,.32f),(.75f,-.43f),(0,-.85f),(-.75f,-.43f));if(!o)return 0;return 1-Math.Max(Line(x,y,-.75f,.32f,0,-.1f,.035f),Math.Max(Line(x,y,0,-.1f,.75f,.32f,.035f),Line(x,y,0,-.1f,0,-.85f,.035f)));
-            case "flask":o=Poly(x,y,(-.34f,.8f),(.34f,.8f),(.34f,.65f),(.2f,.65f),(.2f,.17f),(.72f,-.65f),(.62f,-.78f),(-.62f,-.78f),(-.72f,-.65f),(-.2f,.17f),(-.2f,.65f),(-.34f,.65f));o&=!Poly(x,y,(-.1f,.62f),(.1f,.62f),(.1f,.13f),(.38f,-.32f),(-.38f,-.32f),(-.1f,.13f));break;
+            case "box":filled=Poly(x,y,(-.75f,.32f),(0,.78f),(.75f,.32f),(.75f,-.43f),(0,-.85f),(-.75f,-.43f));if(!filled)return 0;return 1-Math.Max(Line(x,y,-.75f,.32f,0,-.1f,.035f),Math.Max(Line(x,y,0,-.1f,.75f,.32f,.035f),Line(x,y,0,-.1f,0,-.85f,.035f)));
+            case "flask":filled=Poly(x,y,(-.34f,.8f),(.34f,.8f),(.34f,.65f),(.2f,.65f),(.2f,.17f),(.72f,-.65f),(.62f,-.78f),(-.62f,-.78f),(-.72f,-.65f),(-.2f,.17f),(-.2f,.65f),(-.34f,.65f));filled&=!Poly(x,y,(-.1f,.62f),(.1f,.62f),(.1f,.13f),(.38f,-.32f),(-.38f,-.32f),(-.1f,.13f));break;
             case "broom":return Math.Max(Line(x,y,.5f,.85f,-.15f,-.15f,.075f),Poly(x,y,(-.38f,-.13f),(.05f,-.36f),(.03f,-.8f),(-.72f,-.61f))?1:0);
-            case "person":o=Length(x,y-.43f)<.28f||(y<-.03f&&y>-.74f&&MathF.Abs(x)<.53f*MathF.Sqrt(Clamp(1-MathF.Pow((y+.55f)/.55f,2))));return Math.Max(o?1:0,Math.Max(Line(x,y,.58f,.1f,.96f,.1f,.05f),Line(x,y,.77f,-.1f,.77f,.3f,.05f)));
-            case "bank":o=Rect(x,y,-.55f,-.52f,.55f,.46f)||x*x/.31f+(y-.46f)*(y-.46f)/.065f<1||x*x/.31f+(y+.52f)*(y+.52f)/.065f<1;if(o&&(MathF.Abs(y-.04f)<.07f||MathF.Abs(y+.27f)<.07f)&&x*x/.31f+y*y/.05f>1)o=false;break;
-            case "rules":case "locker":o=Rect(x,y,-.58f,-.78f,.58f,.78f)&&!Rect(x,y,-.42f,-.6f,.42f,.6f);o|=Rect(x,y,-.25f,.26f,.25f,.36f)||Rect(x,y,-.25f,0,.25f,.1f)||Rect(x,y,-.25f,-.26f,.25f,-.16f);break;
-            case "bed":o=Rect(x,y,-.8f,-.7f,-.65f,.6f)||Rect(x,y,-.72f,-.4f,.8f,-.18f)||Rect(x,y,.65f,-.7f,.8f,-.3f)||Rect(x,y,-.1f,-.08f,.8f,.3f)||Length(x+.37f,y-.13f)<.2f;break;
+            case "person":filled=Length(x,y-.43f)<.28f||(y<-.03f&&y>-.74f&&MathF.Abs(x)<.53f*MathF.Sqrt(Clamp(1-MathF.Pow((y+.55f)/.55f,2))));return Math.Max(filled?1:0,Math.Max(Line(x,y,.58f,.1f,.96f,.1f,.05f),Line(x,y,.77f,-.1f,.77f,.3f,.05f)));
+            case "bank":filled=Rect(x,y,-.55f,-.52f,.55f,.46f)||x*x/.31f+(y-.46f)*(y-.46f)/.065f<1||x*x/.31f+(y+.52f)*(y+.52f)/.065f<1;if(filled&&(MathF.Abs(y-.04f)<.07f||MathF.Abs(y+.27f)<.07f)&&x*x/.31f+y*y/.05f>1)filled=false;break;
+            case "rules":case "locker":filled=Rect(x,y,-.58f,-.78f,.58f,.78f)&&!Rect(x,y,-.42f,-.6f,.42f,.6f);filled|=Rect(x,y,-.25f,.26f,.25f,.36f)||Rect(x,y,-.25f,0,.25f,.1f)||Rect(x,y,-.25f,-.26f,.25f,-.16f);break;
+            case "bed":filled=Rect(x,y,-.8f,-.7f,-.65f,.6f)||Rect(x,y,-.72f,-.4f,.8f,-.18f)||Rect(x,y,.65f,-.7f,.8f,-.3f)||Rect(x,y,-.1f,-.08f,.8f,.3f)||Length(x+.37f,y-.13f)<.2f;break;
             case "clock":return Math.Max(Edge(.065f-MathF.Abs(Length(x,y)-.72f)),Math.Max(Line(x,y,0,0,0,.45f,.045f),Line(x,y,0,0,.34f,-.2f,.045f)));
             case "move":return Math.Max(Math.Max(Line(x,y,-.7f,.30f,.65f,.30f,.07f),Line(x,y,.7f,-.30f,-.65f,-.30f,.07f)),Math.Max(Poly(x,y,(.75f,.3f),(.3f,.7f),(.3f,-.1f))?1:0,Poly(x,y,(-.75f,-.3f),(-.3f,.1f),(-.3f,-.7f))?1:0));
             }
-            return o?1:0;
+            return filled?1:0;
         }
     }
     public static class PaymentPolicy

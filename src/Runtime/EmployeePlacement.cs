@@ -17,19 +17,19 @@ namespace FourHire.Runtime; internal static class EmployeePlacement
         var points=property.EmployeeIdlePoints;if(points!=null&&slot<points.Length&&points[slot])return;
         // The array never shrinks; checked makes a slot at int.MaxValue throw instead of wrapping.
         int length=Math.Max(points?.Length??0,checked(slot+1));
-        var value=new Il2CppReferenceArray<Transform>(length);
-        if(points!=null)for(int i=0;i<points.Length;i++)value[i]=points[i];
+        var grown=new Il2CppReferenceArray<Transform>(length);
+        if(points!=null)for(int i=0;i<points.Length;i++)grown[i]=points[i];
         var anchor=property.NPCSpawnPoint?property.NPCSpawnPoint:property.transform;
-        for(int i=0;i<length;i++)if(!value[i]){
+        for(int i=0;i<length;i++)if(!grown[i]){
             // Empty slots copy an existing point in round-robin, e.g. slot 4 of 3 points copies
             // point 1; with no usable point the spawn point or property root is used.
             Transform reference=points!=null&&points.Length>0?points[i%points.Length]:anchor;if(!reference)reference=anchor;
             // DontSave keeps the generated points out of saved scenes.
             var go=new GameObject("4Hire employee arrival point");go.hideFlags=HideFlags.DontSave;
             go.transform.SetParent(property.transform,false);go.transform.position=reference.position;go.transform.rotation=reference.rotation;
-            value[i]=go.transform;
+            grown[i]=go.transform;
         }
-        property.EmployeeIdlePoints=value;
+        property.EmployeeIdlePoints=grown;
     }
     [HarmonyPatch(typeof(Employee),nameof(Employee.AssignProperty))] private static class AssignSafely
     {

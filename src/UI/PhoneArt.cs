@@ -289,7 +289,7 @@ internal static class PhoneArt
         return text;
     }
 
-    internal static Button Button(Transform parent, string label, float x, float y, float w, float h, System.Action action, Color? color = null, int font = 24, bool enabled = true, string shape = "pill")
+    internal static Button Button(Transform parent, string label, float x, float y, float w, float h, System.Action action, Color? color = null, int fontSize = 24, bool enabled = true, string shape = "pill")
     {
         // A Lime pill is drawn with the "action" art. Capsule art carries its own colour, so it is
         // tinted white.
@@ -304,7 +304,7 @@ internal static class PhoneArt
         // Nav buttons ignore clicks on their nearly transparent texels.
         if (shape.StartsWith("nav")) image.alphaHitTestMinimumThreshold = .2f;
         // Labels on disabled buttons are faded to 35% of their normal alpha.
-        if (!string.IsNullOrEmpty(label)) { var textColor = shape == "action" ? Ink : shape == "pill-active" ? Lime : White; if (!enabled) textColor.a *= .35f; Text(image.transform, label, 5, 1, w - 10, h - 2, font, textColor, true); }
+        if (!string.IsNullOrEmpty(label)) { var textColor = shape == "action" ? Ink : shape == "pill-active" ? Lime : White; if (!enabled) textColor.a *= .35f; Text(image.transform, label, 5, 1, w - 10, h - 2, fontSize, textColor, true); }
         return button;
     }
 
@@ -349,23 +349,23 @@ internal static class PhoneArt
     {
         // A cached sprite that Unity has destroyed fails the truth check and is rebuilt.
         if (Sprites.TryGetValue(kind, out var existing) && existing) return existing;
-        using var svg = typeof(PhoneArt).Assembly.GetManifestResourceStream($"FourHire.PhoneArt.{kind}.png");
-        if (svg != null)
+        using var png = typeof(PhoneArt).Assembly.GetManifestResourceStream($"FourHire.PhoneArt.{kind}.png");
+        if (png != null)
         {
-            using var buffer = new System.IO.MemoryStream(); svg.CopyTo(buffer);
+            using var buffer = new System.IO.MemoryStream(); png.CopyTo(buffer);
             var texture = new Texture2D(2, 2, TextureFormat.RGBA32, true);
             if (!ImageConversion.LoadImage(texture, buffer.ToArray())) throw new System.InvalidOperationException("Could not decode embedded 4Hire artwork: " + kind);
-            texture.name = "4Hire SVG " + kind; texture.wrapMode = TextureWrapMode.Clamp; texture.filterMode = FilterMode.Bilinear;
+            texture.name = "4Hire PNG " + kind; texture.wrapMode = TextureWrapMode.Clamp; texture.filterMode = FilterMode.Bilinear;
             // Thin line art and nav art keep their mipmap data readable, so FinishDecoration can
             // read the pixels back later.
-            bool supersample = kind.StartsWith("nav") || kind == "backdrop-lines" || kind == "hire-ring" || kind == "night-arc" || kind == "transfer-arrow";
-            texture.Apply(true, !supersample);
+            bool keepReadable = kind.StartsWith("nav") || kind == "backdrop-lines" || kind == "hire-ring" || kind == "night-arc" || kind == "transfer-arrow";
+            texture.Apply(true, !keepReadable);
             bool capsule = kind == "pill" || kind == "pill-active" || kind == "action";
             // The border is half the texture's height on every side, so the round caps never
             // stretch.
-            var stretched = capsule ? new Vector4(texture.height / 2f, texture.height / 2f, texture.height / 2f, texture.height / 2f) : Vector4.zero;
-            var svgSprite = UnityEngine.Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(.5f, .5f), 100, 0, SpriteMeshType.FullRect, stretched);
-            Sprites[kind] = svgSprite; return svgSprite;
+            var capsuleBorder = capsule ? new Vector4(texture.height / 2f, texture.height / 2f, texture.height / 2f, texture.height / 2f) : Vector4.zero;
+            var pngSprite = UnityEngine.Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(.5f, .5f), 100, 0, SpriteMeshType.FullRect, capsuleBorder);
+            Sprites[kind] = pngSprite; return pngSprite;
         }
 
         // Shapes with no embedded image are drawn procedurally on a 384 square in -1 to 1
@@ -374,20 +374,20 @@ internal static class PhoneArt
         const int size = 384; var pixels = new Color32[size * size];
         for (int y = 0; y < size; y++) for (int x = 0; x < size; x++)
         {
-            float x01 = (x + .5f) / size * 2 - 1;
-            float y01 = (y + .5f) / size * 2 - 1;
-            var covered = PhoneRaster.Sample(kind, x01, y01);
-            pixels[y * size + x] = new Color32((byte)(covered.R * 255), (byte)(covered.G * 255), (byte)(covered.B * 255), (byte)(covered.A * 255));
+            float sampleX = (x + .5f) / size * 2 - 1;
+            float sampleY = (y + .5f) / size * 2 - 1;
+            var pixel = PhoneRaster.Sample(kind, sampleX, sampleY);
+            pixels[y * size + x] = new Color32((byte)(pixel.R * 255), (byte)(pixel.G * 255), (byte)(pixel.B * 255), (byte)(pixel.A * 255));
         }
-        var image = new Texture2D(size, size, TextureFormat.RGBA32, true) { name = "4Hire " + kind, hideFlags = HideFlags.DontUnloadUnusedAsset };
-        image.wrapMode = TextureWrapMode.Clamp; image.filterMode = FilterMode.Bilinear;
-        image.SetPixels32(pixels);
-        image.Apply(true, !kind.StartsWith("nav"));
+        var generated = new Texture2D(size, size, TextureFormat.RGBA32, true) { name = "4Hire " + kind, hideFlags = HideFlags.DontUnloadUnusedAsset };
+        generated.wrapMode = TextureWrapMode.Clamp; generated.filterMode = FilterMode.Bilinear;
+        generated.SetPixels32(pixels);
+        generated.Apply(true, !kind.StartsWith("nav"));
         bool generatedCapsule = kind == "pill" || kind == "action";
         // Generated capsules use a 96-texel border, a quarter of 384. "pill-active" has no border
         // here.
         var border = generatedCapsule ? new Vector4(size / 4, size / 4, size / 4, size / 4) : Vector4.zero;
-        var sprite = UnityEngine.Sprite.Create(image, new Rect(0, 0, size, size), new Vector2(.5f, .5f), 100, 0, SpriteMeshType.FullRect, border);
+        var sprite = UnityEngine.Sprite.Create(generated, new Rect(0, 0, size, size), new Vector2(.5f, .5f), 100, 0, SpriteMeshType.FullRect, border);
         sprite.name = "4Hire " + kind; sprite.hideFlags = HideFlags.DontUnloadUnusedAsset;
         Sprites[kind] = sprite;
         return sprite;

@@ -608,13 +608,13 @@ internal sealed class PhoneView : IDisposable
         for (var index = 0; index < roster.Count; index++)
         {
             var worker = roster[index];
-            bool selected = movers.Contains(worker.Id);
+            bool chosen = movers.Contains(worker.Id);
             // Odd slots are dropped 30 units to give a zigzag row of at most 4 workers per page.
             float x = 100 + index * 174, y = 650 + (index % 2 == 0 ? 0 : 30);
-            var face = PhoneArt.Button(content, "", x - 58, y - 58, 116, 116, () => { if (!movers.Add(worker.Id)) movers.Remove(worker.Id); dirty = true; }, Color.white, 24, true, selected ? "orb-lime" : "orb-mint");
+            var face = PhoneArt.Button(content, "", x - 58, y - 58, 116, 116, () => { if (!movers.Add(worker.Id)) movers.Remove(worker.Id); dirty = true; }, Color.white, 24, true, chosen ? "orb-lime" : "orb-mint");
             PhoneArt.WorkerFace(face.transform, WorkerPortrait(worker),
                 Initials(worker.Name), 16, 16, 84, face);
-            if (selected) PhoneArt.Text(face.transform, "✓", 80, 0, 35, 35, 25, PhoneArt.Lime, true);
+            if (chosen) PhoneArt.Text(face.transform, "✓", 80, 0, 35, 35, 25, PhoneArt.Lime, true);
             PhoneArt.Text(content, worker.Name, x - 80, y + 63, 160, 39, 24, null, true);
             PhoneArt.Text(content, L.Role(worker.Role), x - 80, y + 101, 160, 31, 20, PhoneArt.Mint);
         }
@@ -713,9 +713,9 @@ internal sealed class PhoneView : IDisposable
         {
             // Page values are copied into locals so each handler steps from the page shown at
             // render time, wrapping at both ends.
-            int page = wageChartPage;
-            PhoneArt.Button(content, "‹", 20, 685, 46, 48, () => { wageChartPage = (page + pageCount - 1) % pageCount; dirty = true; }, null, 29, true, "pill");
-            PhoneArt.Button(content, "›", 654, 685, 46, 48, () => { wageChartPage = (page + 1) % pageCount; dirty = true; }, null, 29, true, "pill");
+            int chartPage = wageChartPage;
+            PhoneArt.Button(content, "‹", 20, 685, 46, 48, () => { wageChartPage = (chartPage + pageCount - 1) % pageCount; dirty = true; }, null, 29, true, "pill");
+            PhoneArt.Button(content, "›", 654, 685, 46, 48, () => { wageChartPage = (chartPage + 1) % pageCount; dirty = true; }, null, 29, true, "pill");
         }
         var paymentSource = L.Source(Settings.WagePaymentSource.Value);
         if (!automatic && selectedWorkers.Count > 0)
@@ -775,13 +775,13 @@ internal sealed class PhoneView : IDisposable
         // Clamped to the last page of 4 workers, with at least page 0. For example, 9 workers give
         // pages 0 to 2.
         wageWorkerPage = Math.Clamp(wageWorkerPage, 0, Math.Max(0, (roster.Count - 1) / 4));
-        var page = roster.Skip(wageWorkerPage * 4).Take(4).ToList();
-        for (var index = 0; index < page.Count; index++)
+        var pageEntries = roster.Skip(wageWorkerPage * 4).Take(4).ToList();
+        for (var index = 0; index < pageEntries.Count; index++)
         {
-            var (worker, siteName) = page[index];
+            var (worker, siteName) = pageEntries[index];
             var node = PhoneLayout.WageWorkers[index];
             // A paid worker is never shown as selected, even if the id is still in the set.
-            bool selected = !worker.Paid && wageWorkers.Contains(worker.Id);
+            bool chosen = !worker.Paid && wageWorkers.Contains(worker.Id);
             Action toggle = () =>
             {
                 if (!wageWorkers.Add(worker.Id)) wageWorkers.Remove(worker.Id);
@@ -789,11 +789,11 @@ internal sealed class PhoneView : IDisposable
             };
             var face = PhoneArt.Button(content, "", node.X - node.Diameter / 2, node.Y - node.Diameter / 2,
                     node.Diameter, node.Diameter, toggle, Color.white, 24,
-                GameService.Host && !worker.Paid, selected ? "orb-lime" : "orb-mint");
+                GameService.Host && !worker.Paid, chosen ? "orb-lime" : "orb-mint");
             PhoneArt.WorkerFace(face.transform, WorkerPortrait(worker), Initials(worker.Name), 20, 20, node.Diameter - 40, face);
-            if (selected) PhoneArt.Text(face.transform, "✓", 88, 0, 32, 32, 27, PhoneArt.Lime, true);
+            if (chosen) PhoneArt.Text(face.transform, "✓", 88, 0, 32, 32, 27, PhoneArt.Lime, true);
             var row = PhoneArt.Button(content, "", 212, node.Y - 54, 458, 110, toggle, Color.white, 24,
-                GameService.Host && !worker.Paid, selected ? "pill-active" : "pill");
+                GameService.Host && !worker.Paid, chosen ? "pill-active" : "pill");
             PhoneArt.Text(row.transform, worker.Name, 20, 7, 418, 38, 31, null, true);
             PhoneArt.Text(row.transform, L.Role(worker.Role) + " · " + siteName, 20, 45, 418, 28, 21, PhoneArt.Muted, false);
             PhoneArt.Text(row.transform, worker.Paid ? L.T("wages.paid.today") : L.T("picker.due", GameService.Cash(worker.Wage)), 20, 73, 418, 30, 25,

@@ -112,10 +112,10 @@ namespace FourHire.Core
                 {
                     // Negative, NaN or infinite wages throw rather than being skipped, so one bad
                     // entry fails the whole payroll.
-                    if (!ValidAmount(employee.Wage)) throw new System.InvalidOperationException(L.T("error.wage.invalid"));
+                    if (!ValidAmount(employee.Wage)) throw new InvalidOperationException(L.T("error.wage.invalid"));
                     total += employee.Wage;
                 }
-            if (total > float.MaxValue) throw new System.InvalidOperationException(L.T("error.wage.total"));
+            if (total > float.MaxValue) throw new InvalidOperationException(L.T("error.wage.total"));
             return (float)total;
         }
     }

@@ -2,9 +2,7 @@ using System;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Il2CppScheduleOne.Employees;
 using Il2CppScheduleOne.Property;
-using HarmonyX = HarmonyLib.Harmony;
-using HarmonyPatch = HarmonyLib.HarmonyPatch;
-using HarmonyPrefix = HarmonyLib.HarmonyPrefix;
+using HarmonyLib;
 using UnityEngine;
 namespace FourHire.Runtime; internal static class EmployeePlacement
 {

@@ -57,7 +57,7 @@ internal static class Settings
             "Keyboard shortcut, in addition to the phone icon. Choose another Unity key name to avoid shared bindings, or None to disable the shortcut.");
         // Values in the file override the defaults just created.
         Category.LoadFromFile(false);
-        FourHire.Core.L.Use(Language.Value);
+        L.Use(Language.Value);
         // A file whose old RequireBeds and RequireLockers were both false keeps housing off under
         // the single new key.
         if (!housingRequirementsExisted) Housing.Value = false;
@@ -138,13 +138,13 @@ internal static class Settings
     }
     private static void ApplyLanguage()
     {
-        if (FourHire.Core.L.Use(Language.Value)) PhoneView.Instance?.LanguageChanged();
+        if (L.Use(Language.Value)) PhoneView.Instance?.LanguageChanged();
     }
     /// <summary>
     /// Invalid source text throws with a localized message; callers show it instead of paying.
     /// </summary>
     internal static PaymentSource Payment() =>
-        PaymentPolicy.TrySource(WagePaymentSource.Value, out PaymentSource source) ? source : throw new InvalidOperationException(FourHire.Core.L.T("error.wage.source"));
+        PaymentPolicy.TrySource(WagePaymentSource.Value, out PaymentSource source) ? source : throw new InvalidOperationException(L.T("error.wage.source"));
     internal static PaymentSource HiringPayment() =>
-        PaymentPolicy.TrySource(HirePaymentSource.Value, out PaymentSource source) ? source : throw new InvalidOperationException(FourHire.Core.L.T("error.hire.source"));
+        PaymentPolicy.TrySource(HirePaymentSource.Value, out PaymentSource source) ? source : throw new InvalidOperationException(L.T("error.hire.source"));
 }

@@ -10,16 +10,16 @@ internal static class PhoneArt
     internal static readonly Color Ink = new(.018f, .055f, .050f, 1f), Panel = new(.045f, .12f, .105f, 1f);
     internal static readonly Color White = new(.94f, .98f, .91f, 1f), Mint = new(.706f, .91f, .77f, 1f), Lime = new(.792f, 1f, .392f, 1f);
     internal static readonly Color Peach = new(1f, .745f, .490f, 1f), Muted = new(.52f, .66f, .62f, 1f);
-    private static readonly System.Collections.Generic.Dictionary<string, Sprite> Sprites = new();
-    private static readonly System.Collections.Generic.Dictionary<string, Color32[]> LinePixels = new();
-    private static readonly System.Collections.Generic.Dictionary<string, (Texture2D Texture, Sprite Sprite, string Fingerprint)> MaskedLines = new();
-    private static readonly System.Collections.Generic.List<DecorationObstacle> Obstacles = new();
-    private static readonly System.Collections.Generic.List<(Image Image, string Shape)> LineImages = new();
-    private static readonly System.Collections.Generic.List<RoundButton> RoundButtons = new();
-    private static readonly System.Collections.Generic.List<HoverGroup> HoverGroups = new();
+    private static readonly Dictionary<string, Sprite> Sprites = new();
+    private static readonly Dictionary<string, Color32[]> LinePixels = new();
+    private static readonly Dictionary<string, (Texture2D Texture, Sprite Sprite, string Fingerprint)> MaskedLines = new();
+    private static readonly List<DecorationObstacle> Obstacles = new();
+    private static readonly List<(Image Image, string Shape)> LineImages = new();
+    private static readonly List<RoundButton> RoundButtons = new();
+    private static readonly List<HoverGroup> HoverGroups = new();
     private static Transform decorationRoot;
     internal static Font Font;
-    private sealed record HoverGroup(GameObject Fallback, System.Collections.Generic.IReadOnlyList<(Button Button, GameObject Content)> Entries);
+    private sealed record HoverGroup(GameObject Fallback, IReadOnlyList<(Button Button, GameObject Content)> Entries);
 
     private sealed class RoundButton
     {
@@ -76,7 +76,7 @@ internal static class PhoneArt
         }
     }
 
-    internal static void InspectOnHover(GameObject fallback, System.Collections.Generic.IReadOnlyList<(Button Button, GameObject Content)> entries)
+    internal static void InspectOnHover(GameObject fallback, IReadOnlyList<(Button Button, GameObject Content)> entries)
     {
         // Hover contents start hidden, and the fallback stays as it is until the next tick.
         foreach (var entry in entries) entry.Content.SetActive(false);
@@ -156,7 +156,7 @@ internal static class PhoneArt
                 }
                 // The radius is half the shorter side, which makes orbs round and capsule ends
                 // pill-shaped.
-                Obstacles.Add(bounds with { Radius = System.Math.Min(bounds.Width, bounds.Height) / 2 });
+                Obstacles.Add(bounds with { Radius = Math.Min(bounds.Width, bounds.Height) / 2 });
             }
             if (shape == "hire-ring" || shape == "night-arc" || shape == "transfer-arrow")
                 LineImages.Add((image, shape));
@@ -234,10 +234,10 @@ internal static class PhoneArt
                     // while root-space Y grows downward, hence the 1 - ratio. Example: bounds 720
                     // wide at X 0 on a 1440-texel texture, with an obstacle at X 100 and width 50,
                     // gives columns 180 to 320.
-                    int left = System.Math.Clamp((int)System.Math.Floor((obstacle.X - 10 - bounds.X) / bounds.Width * width), 0, width);
-                    int right = System.Math.Clamp((int)System.Math.Ceiling((obstacle.X + obstacle.Width + 10 - bounds.X) / bounds.Width * width), 0, width);
-                    int lower = System.Math.Clamp((int)System.Math.Floor((1 - (obstacle.Y + obstacle.Height + 10 - bounds.Y) / bounds.Height) * height), 0, height);
-                    int upper = System.Math.Clamp((int)System.Math.Ceiling((1 - (obstacle.Y - 10 - bounds.Y) / bounds.Height) * height), 0, height);
+                    int left = Math.Clamp((int)Math.Floor((obstacle.X - 10 - bounds.X) / bounds.Width * width), 0, width);
+                    int right = Math.Clamp((int)Math.Ceiling((obstacle.X + obstacle.Width + 10 - bounds.X) / bounds.Width * width), 0, width);
+                    int lower = Math.Clamp((int)Math.Floor((1 - (obstacle.Y + obstacle.Height + 10 - bounds.Y) / bounds.Height) * height), 0, height);
+                    int upper = Math.Clamp((int)Math.Ceiling((1 - (obstacle.Y - 10 - bounds.Y) / bounds.Height) * height), 0, height);
                     for (int y = lower; y < upper; y++) for (int x = left; x < right; x++)
                     {
                         // Texels that are already transparent are skipped. Each remaining texel
@@ -278,18 +278,18 @@ internal static class PhoneArt
         text.font = Font; text.text = value; text.fontSize = size; text.color = color ?? White; text.fontStyle = bold ? FontStyle.Bold : FontStyle.Normal;
         text.alignment = align; text.horizontalOverflow = HorizontalWrapMode.Wrap; text.verticalOverflow = VerticalWrapMode.Truncate;
         // Best fit may shrink the font by up to 6 points, but never below 13.
-        text.resizeTextForBestFit = true; text.resizeTextMinSize = System.Math.Max(13, size - 6); text.resizeTextMaxSize = size; text.raycastTarget = false; text.supportRichText = true;
+        text.resizeTextForBestFit = true; text.resizeTextMinSize = Math.Max(13, size - 6); text.resizeTextMaxSize = size; text.raycastTarget = false; text.supportRichText = true;
         // Only non-blank text placed directly on the root blocks the line art. Its corner radius
         // is capped at 12.
         if (decorationRoot != null && decorationRoot && parent == decorationRoot && !string.IsNullOrWhiteSpace(value))
         {
             var obstacle = DecorationBounds(rect);
-            Obstacles.Add(obstacle with { Radius = System.Math.Min(12, h / 2) });
+            Obstacles.Add(obstacle with { Radius = Math.Min(12, h / 2) });
         }
         return text;
     }
 
-    internal static Button Button(Transform parent, string label, float x, float y, float w, float h, System.Action action, Color? color = null, int fontSize = 24, bool enabled = true, string shape = "pill")
+    internal static Button Button(Transform parent, string label, float x, float y, float w, float h, Action action, Color? color = null, int fontSize = 24, bool enabled = true, string shape = "pill")
     {
         // A Lime pill is drawn with the "action" art. Capsule art carries its own colour, so it is
         // tinted white.
@@ -314,7 +314,7 @@ internal static class PhoneArt
         Image(parent, "ring", cx - diameter / 2, cy - diameter / 2, diameter, diameter, color);
     }
 
-    internal static Button Node(Transform parent, float cx, float cy, float diameter, string icon, string name, string count, string detail, bool selected, System.Action action)
+    internal static Button Node(Transform parent, float cx, float cy, float diameter, string icon, string name, string count, string detail, bool selected, Action action)
     {
         var fill = selected ? Peach : Mint;
         var button = Button(parent, "", cx - diameter / 2, cy - diameter / 2, diameter, diameter, action, Color.white, 24, true, selected ? "orb-peach" : "orb-mint");
@@ -325,7 +325,7 @@ internal static class PhoneArt
         return button;
     }
 
-    internal static void Toggle(Transform parent, string label, float x, float y, float w, bool on, System.Action change, bool enabled = true)
+    internal static void Toggle(Transform parent, string label, float x, float y, float w, bool on, Action change, bool enabled = true)
     {
         Text(parent, label, x, y, w, 38, 23, White, true);
         // The shell is centred under the label. The knob sits at x 52 when on and at x 7 when off,
@@ -352,9 +352,9 @@ internal static class PhoneArt
         using var png = typeof(PhoneArt).Assembly.GetManifestResourceStream($"FourHire.PhoneArt.{kind}.png");
         if (png != null)
         {
-            using var buffer = new System.IO.MemoryStream(); png.CopyTo(buffer);
+            using var buffer = new MemoryStream(); png.CopyTo(buffer);
             var texture = new Texture2D(2, 2, TextureFormat.RGBA32, true);
-            if (!ImageConversion.LoadImage(texture, buffer.ToArray())) throw new System.InvalidOperationException("Could not decode embedded 4Hire artwork: " + kind);
+            if (!ImageConversion.LoadImage(texture, buffer.ToArray())) throw new InvalidOperationException("Could not decode embedded 4Hire artwork: " + kind);
             texture.name = "4Hire PNG " + kind; texture.wrapMode = TextureWrapMode.Clamp; texture.filterMode = FilterMode.Bilinear;
             // Thin line art and nav art keep their mipmap data readable, so FinishDecoration can
             // read the pixels back later.

@@ -30,7 +30,7 @@ internal sealed class PhoneView : IDisposable
     readonly Button iconButton;
     readonly Il2CppSystem.Action closeAction;
     readonly Il2CppSystem.Action openedAction;
-    readonly Il2CppScheduleOne.GameInput.ExitDelegate exitAction;
+    readonly GameInput.ExitDelegate exitAction;
     readonly List<NativeStatusLabel> statusLabels = [];
     float statusRatio = .035f;
     bool open;
@@ -145,7 +145,7 @@ internal sealed class PhoneView : IDisposable
         phone.onPhoneClosed += closeAction;
         phone.onPhoneOpened += openedAction;
         exitAction = new Action<ExitAction>(HandleExit);
-        Il2CppScheduleOne.GameInput.RegisterExitListener(exitAction, 1);
+        GameInput.RegisterExitListener(exitAction, 1);
     }
 
     void CopyNativeStatus(Text source)
@@ -1003,7 +1003,7 @@ internal sealed class PhoneView : IDisposable
     {
         // The exit listener is removed before Close, and the phone events after it, so no callback
         // reaches this view once it is torn down.
-        Il2CppScheduleOne.GameInput.DeregisterExitListener(exitAction);
+        GameInput.DeregisterExitListener(exitAction);
         Close();
         if (phone)
         {

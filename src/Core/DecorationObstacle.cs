@@ -2,7 +2,7 @@ using System;
 
 namespace FourHire.Core;
 
-/// <summary>A verified scene obstacle expressed in the phone's native viewport coordinates.</summary>
+/// <summary>A scene obstacle expressed in the phone's native viewport coordinates.</summary>
 public readonly record struct DecorationObstacle(float X, float Y, float Width, float Height, float Radius = 0)
 {
     /// <summary>Antialiased fade of width feather beyond the gap; configured gap is the only user-visible spacing control.</summary>

@@ -1,6 +1,6 @@
 namespace FourHire.Core;
 
-/// <summary>Audited Back policy: only a secondary exit from the working game may return Home.</summary>
+/// <summary>Back policy: only a secondary exit from the working game may return Home.</summary>
 public static class PhoneBackNavigation
 {
     /// <summary>

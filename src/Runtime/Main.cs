@@ -21,7 +21,7 @@ public sealed class Main : MelonMod
     internal static MelonLogger.Instance Log = null!;
     private float nextInit;
     private float nextPay;
-    private float nextWarning;
+    private float nextPaymentNotice;
     private float nextError;
     private bool loaded;
     public override void OnInitializeMelon() { Log = LoggerInstance; Settings.Initialize(); }
@@ -79,10 +79,10 @@ public sealed class Main : MelonMod
                         catch (Exception exception) { message = exception.Message; }
                         // A repeated payment message is shown at most once per 60 seconds; a new
                         // message shows at once.
-                        if (message != lastPaymentMessage || Time.realtimeSinceStartup >= nextWarning)
+                        if (message != lastPaymentMessage || Time.realtimeSinceStartup >= nextPaymentNotice)
                         {
                             lastPaymentMessage = message;
-                            nextWarning = Time.realtimeSinceStartup + 60f;
+                            nextPaymentNotice = Time.realtimeSinceStartup + 60f;
                             UI.PhoneView.Instance?.Notice(message);
                         }
                     }

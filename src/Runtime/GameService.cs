@@ -233,12 +233,11 @@ static class GameService
         // since the quote was shown.
         if (quote.Total != displayedTotal)
             throw new InvalidOperationException(L.T("error.price.changed"));
-        float cost = quote.Total;
         var source = Settings.HiringPayment();
         // This is only an up-front check; the actual debit happens one fee at a time in
         // TickWorkerChanges, where each debit checks the balance again.
-        if (!PaymentPolicy.CanAfford(Balance(source), cost))
-            throw new InvalidOperationException(L.T("error.hire.funds", Cash(cost), L.Source(source)));
+        if (!PaymentPolicy.CanAfford(Balance(source), quote.Total))
+            throw new InvalidOperationException(L.T("error.hire.funds", Cash(quote.Total), L.Source(source)));
         // Setting the batch here only queues the work; the first fee is debited and the first
         // request sent on the next tick.
         hiring = new HiringBatch(site, role, quote, source);

@@ -283,8 +283,7 @@ internal static class PhoneArt
         // is capped at 12.
         if (decorationRoot != null && decorationRoot && parent == decorationRoot && !string.IsNullOrWhiteSpace(value))
         {
-            var obstacle = DecorationBounds(rect);
-            Obstacles.Add(obstacle with { Radius = Math.Min(12, h / 2) });
+            Obstacles.Add(DecorationBounds(rect) with { Radius = Math.Min(12, h / 2) });
         }
         return text;
     }

@@ -647,7 +647,6 @@ internal sealed class PhoneView : IDisposable
                 .Where(site => site.Workers.Count > 0)
                 .ToList();
         var chart = WageChart.Create(payableSites.Select(s => new WageChartEntry(s.Id, s.Name, s.Daily)));
-        float total = (float)chart.Total;
         float unpaid = payableSites.Sum(s => s.Due);
         PhoneArt.Ring(content, 360, 435, 480, PhoneArt.Muted, false);
         var palette = new[]
@@ -675,7 +674,7 @@ internal sealed class PhoneView : IDisposable
         PhoneArt.Image(content, "disc", 205, 280, 310, 310, PhoneArt.Ink);
         var summary = PhoneArt.Group(content, "Wage summary", 0, 0, PhoneLayout.Width, PhoneLayout.Height);
         PhoneArt.Image(summary, "bank", 328, 315, 64, 58, PhoneArt.Lime);
-        PhoneArt.Text(summary, GameService.Cash(total), 220, 386, 280, 83, 59, PhoneArt.Lime, true);
+        PhoneArt.Text(summary, GameService.Cash((float)chart.Total), 220, 386, 280, 83, 59, PhoneArt.Lime, true);
         PhoneArt.Text(summary, L.T(automatic ? "wages.caption" : "wages.caption.selected"), 235, 473, 250, 37, 25, PhoneArt.Mint);
         PhoneArt.Text(summary, automatic ? L.T("wages.unpaid", GameService.Cash(unpaid)) : L.Workers(selectedWorkers.Count), 200, 521, 320, 40, 23, PhoneArt.Peach, true);
         var details = new List<(Button Node, GameObject Panel)>();

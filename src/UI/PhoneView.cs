@@ -897,8 +897,9 @@ internal sealed class PhoneView : IDisposable
         var pages = Math.Max(1, (count + size - 1) / size);
         // A page that no longer exists was drawn empty above, so the view is drawn again on the
         // clamped page.
-        if (current != Math.Clamp(current, 0, pages - 1)) dirty = true;
-        current = Math.Clamp(current, 0, pages - 1);
+        var clamped = Math.Clamp(current, 0, pages - 1);
+        if (current != clamped) dirty = true;
+        current = clamped;
         if (pages <= 1) return;
         var value = current;
         // With workers set, only the worker page moves. Otherwise PropertyPage runs, which may
